@@ -187,6 +187,7 @@ namespace Dalrazo.Api.Configuraciones
                     p_opcionesDeSwaggerGen.OperationFilter<FiltroDeOperacionVerificaAutorizacion>();
                     p_opcionesDeSwaggerGen.OperationFilter<FiltroDeOperacionEnlaceDocumentacion>();
                     p_opcionesDeSwaggerGen.OperationFilter<FiltroDeOperacionEliminaTipoDeContenidoTexto>();
+                    p_opcionesDeSwaggerGen.OperationFilter<DocIDbConnectionFilter>();
 
                     // Custom document filters are added after the built-in ones, in the order they
                     // were added.

@@ -17,7 +17,7 @@ namespace HttpBatchHandler
 {
     public class BatchMiddlewareOptions
     {
-        public PathString Match { get; set; } = "/batch";
+        public PathString Match { get; set; }
         public BatchMiddlewareEvents Events { get; set; } = new BatchMiddlewareEvents();
     }
 

@@ -124,7 +124,7 @@ namespace Dalrazo.Api.Configuraciones
 
                     // A separate provider is built only to read the versions already registered;
                     // versioning must therefore be registered before this runs.
-                    ServiceProvider v_proveedorDeServicios = p_servicios.BuildServiceProvider();
+                    using ServiceProvider v_proveedorDeServicios = p_servicios.BuildServiceProvider();
 
                     // An embedded Descripcion.md in the entry assembly takes precedence over the
                     // configured description.
@@ -205,7 +205,8 @@ namespace Dalrazo.Api.Configuraciones
             }
 
             /// <summary>
-            /// Precedence: EsquemaAttribute name, then DataContract Name, then the CLR type name.
+            /// Precedence: EsquemaAttribute name, then DataContract Name, then the CLR type name (with
+            /// its generic arguments).
             /// </summary>
             private string NombreDeEsquema(Type p_tipo)
             {
@@ -219,6 +220,12 @@ namespace Dalrazo.Api.Configuraciones
                 if (v_atributoSerializacion != null && v_atributoSerializacion.Name != null)
                 {
                     return v_atributoSerializacion.Name;
+                }
+
+                // Each closed generic type gets its own id, built from the ids of its arguments.
+                if (p_tipo.IsConstructedGenericType)
+                {
+                    return p_tipo.Name.Split('`')[0] + "De" + String.Join("Y", p_tipo.GetGenericArguments().Select(NombreDeEsquema));
                 }
 
                 return p_tipo.Name;

@@ -83,6 +83,12 @@ namespace Dalrazo.Api.Tests
     [ExtensionOpenApi("x-apigen-titulo", "Valores")]
     public class ValoresController : ControllerBase
     {
+        [HttpPut("envoltorio")]
+        public Envoltorio<Pedido> Envuelve(Envoltorio<Linea> p_linea)
+        {
+            return new Envoltorio<Pedido>();
+        }
+
         /// <summary>
         /// Devuelve la versión, la autorización y el ámbito de la petición
         /// </summary>
@@ -140,6 +146,11 @@ namespace Dalrazo.Api.Tests
 
         [Obsolete]
         public String? CampoAntiguo { get; set; }
+    }
+
+    public class Envoltorio<T>
+    {
+        public T? Dato { get; set; }
     }
 
     [DataContract(Name = "LineaDePedido")]

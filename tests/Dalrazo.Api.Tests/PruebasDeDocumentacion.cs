@@ -24,6 +24,8 @@ namespace Dalrazo.Api.Tests
             Assert.Contains("    Bearer:\n      type: http\n      scheme: bearer\n      bearerFormat: JWT\n", v_documento);
             Assert.Contains("$ref: '#/components/schemas/PedidoDeVenta'", v_documento);
             Assert.Contains("$ref: '#/components/schemas/LineaDePedido'", v_documento);
+            Assert.Contains("$ref: '#/components/schemas/EnvoltorioDeLineaDePedido'", v_documento);
+            Assert.Contains("$ref: '#/components/schemas/EnvoltorioDePedidoDeVenta'", v_documento);
             Assert.DoesNotContain("campoAntiguo", v_documento);
             Assert.DoesNotContain("/api/valores/antigua", v_documento);
             Assert.DoesNotContain("/api/otros", v_documento);

@@ -24,7 +24,7 @@ namespace Dalrazo.Api.Filtros
             // also includes inherited attributes.
             if (l_metodo.MemberType == MemberTypes.Method)
             {
-                l_tieneAtributoAutorizacion = l_metodo.DeclaringType.GetCustomAttributes(true).OfType<AuthorizeAttribute>().Any();
+                l_tieneAtributoAutorizacion = l_metodo.ReflectedType.GetCustomAttributes(true).OfType<AuthorizeAttribute>().Any();
                 if (l_tieneAtributoAutorizacion) l_tieneAtributoAutorizacion = !l_metodo.GetCustomAttributes(true).OfType<AllowAnonymousAttribute>().Any();
                 else l_tieneAtributoAutorizacion = l_metodo.GetCustomAttributes(true).OfType<AuthorizeAttribute>().Any();
             }

@@ -74,9 +74,8 @@ namespace Dalrazo.Api.Configuraciones
                     var v_apiVersioningFeature = p_contexto.Request.HttpContext.Features
                         .Get<Microsoft.AspNetCore.Mvc.Versioning.IApiVersioningFeature>();
 
-                    EstadoDeSolicitud v_omsEstado = new EstadoDeSolicitud(v_authorizationHeader, v_apiVersioningFeature);
                     // The state object is handed to each later event of the same batch.
-                    p_contexto.State = v_omsEstado;
+                    p_contexto.State = new EstadoDeSolicitud(v_authorizationHeader, v_apiVersioningFeature);
 
                     return base.BatchStartAsync(p_contexto, p_tokenDeCancelacion);
                 }
@@ -112,8 +111,8 @@ namespace Dalrazo.Api.Configuraciones
                 /// </summary>
                 public override Task BatchRequestExecutingAsync(BatchRequestExecutingContext p_contexto, CancellationToken p_tokenDeCancelacion = default)
                 {
-                    var v_scopedServiceProvider = p_contexto.Request.HttpContext.RequestServices.GetService<IServiceScopeFactory>();
-                    var v_requestServicesFeature = new Microsoft.AspNetCore.Http.Features.RequestServicesFeature(p_contexto.Request.HttpContext, v_scopedServiceProvider);
+                    var v_serviceScopeFactory = p_contexto.Request.HttpContext.RequestServices.GetService<IServiceScopeFactory>();
+                    var v_requestServicesFeature = new Microsoft.AspNetCore.Http.Features.RequestServicesFeature(p_contexto.Request.HttpContext, v_serviceScopeFactory);
 
                     p_contexto
                         .Request

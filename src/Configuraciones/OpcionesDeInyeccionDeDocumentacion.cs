@@ -146,15 +146,12 @@ namespace Dalrazo.Api.Configuraciones
                     }
 
                     // Se leen los ficheros de documentación *.xml de la ruta configurada
-
-                    string v_path = opciones.Ruta;
-
                     string[] v_ficherosDeDocumentacion = Array.Empty<string>();
                     try
                     {
                         // A missing folder just means no XML comments; other I/O errors still
                         // propagate.
-                        v_ficherosDeDocumentacion = Directory.GetFiles(v_path, "*.xml");
+                        v_ficherosDeDocumentacion = Directory.GetFiles(opciones.Ruta, "*.xml");
                     }
                     catch (System.IO.DirectoryNotFoundException)
                     {
@@ -236,16 +233,16 @@ namespace Dalrazo.Api.Configuraciones
                 // Takes the first resource whose name ends with Descripcion.md, ignoring case;
                 // null when none exists.
                 String? v_nombreRecurso = p_ensamblado.GetManifestResourceNames().Where(p_nombreDeRecurso => p_nombreDeRecurso.EndsWith("Descripcion.md", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-                String? v_textoAscii = null;
+                String? v_descripcion = null;
 
                 if (v_nombreRecurso is not null)
                 {
                     using System.IO.Stream v_streamDelRecurso = p_ensamblado.GetManifestResourceStream(v_nombreRecurso);
                     using System.IO.StreamReader v_lectorDeRecurso = new(v_streamDelRecurso, System.Text.Encoding.UTF8);
-                    v_textoAscii = v_lectorDeRecurso.ReadToEnd();
+                    v_descripcion = v_lectorDeRecurso.ReadToEnd();
                 }
 
-                return v_textoAscii;
+                return v_descripcion;
             }
         }
 
